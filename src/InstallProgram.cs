@@ -412,8 +412,9 @@ namespace HWClientInstall
                     bakSmallVersion = patchPkg.Version.ToString();
                 }
 
-                //保存最终应用到的第几个小版本号
-                if (smallVersionList.Where(x => File.Exists(x.ZipPath)).Count() == 0)//最后一个补丁包也已经安装
+                //保存最终应用到的第几个小版本号. With nothing applied (as on RunPatchUpdate's second
+                // call) the recorded version stays.
+                if (smallVersionList.Count > 0 && smallVersionList.Where(x => File.Exists(x.ZipPath)).Count() == 0)//最后一个补丁包也已经安装
                 {
                     var smallVersionPath = Path.Combine(installPath, "version.ini");
                     IniTool.WritePrivateProfileString("VersionInfo", "SmallVersion", bakSmallVersion, smallVersionPath);
