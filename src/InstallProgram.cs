@@ -412,8 +412,8 @@ namespace HWClientInstall
                     bakSmallVersion = patchPkg.Version.ToString();
                 }
 
-                //保存最终应用到的第几个小版本号. With nothing applied (as on RunPatchUpdate's second
-                // call) the recorded version stays.
+                //保存最终应用到的第几个小版本号
+                // With nothing applied, as on RunPatchUpdate's second call, the recorded one stays.
                 if (smallVersionList.Count > 0 && smallVersionList.Where(x => File.Exists(x.ZipPath)).Count() == 0)//最后一个补丁包也已经安装
                 {
                     var smallVersionPath = Path.Combine(installPath, "version.ini");

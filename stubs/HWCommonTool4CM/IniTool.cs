@@ -31,7 +31,7 @@ namespace HWCommonTool.IniTool
             List<string> lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
             string entry = key + "=" + value;
             int index = FindKey(lines, section, key);
-            int sectionIndex = FindSection(lines, section);
+            int sectionIndex = index >= 0 ? -1 : FindSection(lines, section);
             if (index >= 0)
             {
                 lines[index] = entry;
