@@ -31,25 +31,24 @@ namespace HWCommonTool.IniTool
             List<string> lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
             string entry = key + "=" + value;
             int index = FindKey(lines, section, key);
-            int sectionIndex = index >= 0 ? -1 : FindSection(lines, section);
             if (index >= 0)
             {
                 lines[index] = entry;
             }
-            else if (sectionIndex >= 0)
+            else
             {
-                // Inserted after the section's last line, before the next section.
-                int end = sectionIndex + 1;
+                // Inserted after the section's last line, or with a new section at the end.
+                int end = FindSection(lines, section) + 1;
+                if (end == 0)
+                {
+                    lines.Add("[" + section + "]");
+                    end = lines.Count;
+                }
                 while (end < lines.Count && !IsSection(lines[end]))
                 {
                     end++;
                 }
                 lines.Insert(end, entry);
-            }
-            else
-            {
-                lines.Add("[" + section + "]");
-                lines.Add(entry);
             }
             File.WriteAllLines(path, lines);
         }
