@@ -9,15 +9,25 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using HWCommonTool.IniTool;
+using HWCommonTool.PathTool;
 
 namespace HWInstallProcess
 {
     public static class XTPackageDownloadServerFactory
     {
         /// <summary>
-        /// The host (and port) that every request goes to.
+        /// The host (and port) that every request goes to: at first the Domain key of Server.ini in
+        /// the common config folder, else update-server.example.
         /// </summary>
-        private static string _domainName = "update-server.example";
+        private static string _domainName = DefaultDomainName();
+
+        private static string DefaultDomainName()
+        {
+            string iniPath = Path.Combine(HWPathUtility.GetCommonConfigDir(), "Server.ini");
+            string domainName = IniTool.GetPrivateProfileString("Server", "Domain", iniPath);
+            return domainName == "" ? "update-server.example" : domainName;
+        }
 
         /// <summary>
         /// An empty name keeps the current host.
