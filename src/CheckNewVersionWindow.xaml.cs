@@ -35,7 +35,8 @@ namespace HWClientInstall
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // CheckNewVersion is async void and returns at its first await, so the button is
-            // hidden before the result arrives. Only the "already latest" branch shows it again.
+            // hidden before the result arrives. A failed request or the "already latest" branch
+            // shows it again.
             CheckNewVersion();
             checkBtn.Visibility = System.Windows.Visibility.Hidden;
         }
@@ -43,9 +44,13 @@ namespace HWClientInstall
         public async void CheckNewVersion()
         {
             bool bFinished = await ApplyNewVersion();
-            // If the request fails, the window stays as it is and _bHasNewVersion keeps its value.
+            // If the request fails, the button comes back to close the window, and _bHasNewVersion
+            // keeps its value.
             if(!bFinished)
             {
+                checkBtn.Visibility = System.Windows.Visibility.Visible;
+                busyBox.Visibility = Visibility.Hidden;
+                showLabel.Text = "向服务器请求版本出错！";
                 return;
             }
 

@@ -25,6 +25,11 @@ namespace HWClientInstall
         /// </summary>
         private const int ProgressWidth = 700;
 
+        /// <summary>
+        /// Set when the window closes; a download or install that ends later leaves it alone.
+        /// </summary>
+        private bool _bClosed = false;
+
         public DownloadWindow()
         {
             InitializeComponent();
@@ -106,16 +111,15 @@ namespace HWClientInstall
                                     break;
                                 }
 
-                                // Versions are compared as strings, character by character, not
-                                // numerically: "9.0" ranks above "10.0". With no local versions,
-                                // the version stays "" and any non-empty server version ranks
-                                // above it.
-                                if (string.Compare(clientVersInfo._version, version) > 0)
+                                // Versions are compared by GetVersionNum, so "10.0.0" ranks above
+                                // "9.0.0". With no local versions, the version stays "" (0) and
+                                // any server version of three parts ranks above it.
+                                if (GetVersion.GetVersionNum(clientVersInfo._version) > GetVersion.GetVersionNum(version))
                                 {
                                     version = clientVersInfo._version;
                                 }
                             }
-                            if (!bNotExist && string.Compare(installVersionInfo._newVersion._versionName, version) <= 0)
+                            if (!bNotExist && GetVersion.GetVersionNum(installVersionInfo._newVersion._versionName) <= GetVersion.GetVersionNum(version))
                             {
                                 checkFalseIds.Add(installVersionInfo._iProductId);
                             }
@@ -165,6 +169,10 @@ namespace HWClientInstall
 
                 // Offline: installs straight from the extracted package, with no download step.
                 bool bInstalled = await InstallVersionsAsync(InstallProgram._destPathDic, InstallProgram._allInstallInfos, true, false);
+                if (_bClosed)
+                {
+                    return;
+                }
                 if (!bInstalled)
                 {
                     MessageBox.Show("安装失败");
@@ -188,7 +196,7 @@ namespace HWClientInstall
         
         /// <summary>
         /// Called for each progress report. The install starts from here, so this is the only place
-        /// an online install completes.
+        /// an online install completes, unless the window was closed first.
         /// </summary>
         public async void DownloadProgress(List<InstallVersionInfo> allInstallInfos, long downloadSize, long downloadTotalSize, string speed, string remainTime)
         {
@@ -202,12 +210,16 @@ namespace HWClientInstall
             int percent = (int)(rate * 100);
 
             downStatus.Text = "已下载：" + percent + "% （" + speed + "）";
-            //开始安装
-            if (downloadSize == downloadTotalSize)
+            //开始安装，窗口已关闭则不再安装
+            if (downloadSize == downloadTotalSize && !_bClosed)
             {
                 downStatus.Text = "下载完成，正在安装...";
 
                 bool bInstalled = await InstallVersionsAsync(InstallProgram._destPathDic, allInstallInfos, true, false);
+                if (_bClosed)
+                {
+                    return;
+                }
                 if (!bInstalled)
                 {
                     MessageBox.Show("安装失败");
@@ -223,12 +235,14 @@ namespace HWClientInstall
 
         private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            _bClosed = true;
         }
         #endregion
 
         private void x_Click(object sender, RoutedEventArgs e)
         {
-            // Cancel keeps the window open, and the download carries on.
+            // Cancel keeps the window open, and the download carries on. OK closes it, and nothing
+            // is installed after that.
             if (MessageBox.Show("正在下载，确定要关闭？", "提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 DialogResult = false;

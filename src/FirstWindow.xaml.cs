@@ -18,6 +18,9 @@ namespace HWClientInstall
         //选择不用更新的产品
         public List<int> _checkFalseProductIds;
 
+        //主产品版本是否已取回
+        private bool _bVersionsReady = false;
+
         /// <summary>
         /// 接下来
         /// </summary>
@@ -136,8 +139,10 @@ namespace HWClientInstall
 
             InitProducts();
 
-            // Quick install stays disabled until the main product's version has been fetched.
-            fastBtn.IsEnabled = true;
+            // Quick install stays disabled until the main product's version has been fetched, and
+            // then follows the agreement box.
+            _bVersionsReady = true;
+            fastBtn.IsEnabled = Proto.IsChecked == true;
         }
 
         private Task<bool> ApplyNewVersions()
@@ -209,8 +214,9 @@ namespace HWClientInstall
 
         private void checkClick(object sender, RoutedEventArgs e)
         {
-            // Quick install is allowed only while the agreement box is checked.
-            if ((sender as System.Windows.Controls.CheckBox).IsChecked == true)
+            // Quick install is allowed only while the agreement box is checked and the versions are
+            // in.
+            if (_bVersionsReady && (sender as System.Windows.Controls.CheckBox).IsChecked == true)
             {
                 fastBtn.IsEnabled = true;
             }
@@ -254,8 +260,8 @@ namespace HWClientInstall
                 MessageBox.Show("输入的路径为空，请检查！");
                 return;
             }
-            // If creating the folder fails, the error is only logged and the install continues
-            // with that path.
+            // If creating the folder fails, the error is logged and shown, and the window stays
+            // open for another path.
             if (!Directory.Exists(InstallProgram._destPathDic))
             {
                 try
@@ -266,6 +272,8 @@ namespace HWClientInstall
                 catch (Exception exp)
                 {
                     LogTool.WriteExceptionLog(exp.Message, 0);
+                    MessageBox.Show("无法创建输入的路径，请检查！");
+                    return;
                 }
             }
             

@@ -21,8 +21,9 @@ namespace HWClientInstall
                 int.TryParse(ary[1], out v2);
                 int.TryParse(ary[2], out v3);
 
-                // Unparsable parts count as 0. Example: "1.2.3" gives 1000+200+30 = 1230.
-                return v1 * 1000 + v2 * 100 + v3 * 10;
+                // Unparsable parts count as 0; each part below 1000 keeps the order. Example: "1.2.3"
+                // gives 1002003.
+                return v1 * 1000000 + v2 * 1000 + v3;
             }
             catch (Exception ex)
             {

@@ -102,7 +102,11 @@ namespace HWClientInstall
                     LogTool.WriteExceptionLog("update error: maxVersionCanUse");
                     return ExeType.eOther;
                 }
-                bSilent = int.Parse(args[4]);
+                if (!int.TryParse(args[4], out bSilent))
+                {
+                    LogTool.WriteExceptionLog("update error: bSilent");
+                    return ExeType.eOther;
+                }
                 //获取服务器地址
                 hwServer = args[5];
                 // An empty server or userid doesn't stop the update; it is logged and replaced by
@@ -157,7 +161,11 @@ namespace HWClientInstall
                     LogTool.WriteExceptionLog("patchupdate error: smallVer");
                     return ExeType.eOther;
                 }
-                processId = int.Parse(args[4]);
+                if (!int.TryParse(args[4], out processId))
+                {
+                    LogTool.WriteExceptionLog("patchupdate error: processId");
+                    return ExeType.eOther;
+                }
                 // A zero processId is only logged; the patch update still goes ahead.
                 if (processId == 0)
                 {
@@ -281,11 +289,11 @@ namespace HWClientInstall
 			stream.Seek(0L, SeekOrigin.Begin);
 			string text = fileName + "_" + Guid.NewGuid().ToString() + ".zip";
 			string text2 = Path.Combine(Path.GetTempPath(), text);
-			FileStream output = new FileStream(text2, FileMode.Create);
-			BinaryWriter binaryWriter = new BinaryWriter(output);
-			binaryWriter.Write(array);
-			binaryWriter.Close();
-			output.Close();
+			using (FileStream output = new FileStream(text2, FileMode.Create))
+			using (BinaryWriter binaryWriter = new BinaryWriter(output))
+			{
+				binaryWriter.Write(array);
+			}
 			return text2;
 		}
         //从内嵌资源获取最新版本

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Windows.Forms;
 using HWInstallProcess;
@@ -80,17 +81,28 @@ namespace HWClientInstall
 		}
 
 		/// <summary>
+		/// 已加载的内嵌库，同一个库只加载一份
+		/// </summary>
+		private static readonly ConcurrentDictionary<string, Assembly> _loadedAssemblies = new ConcurrentDictionary<string, Assembly>();
+
+		/// <summary>
 		/// The resource name is "HWClientInstall.resource." plus the file name. The dll is loaded
-		/// from bytes, so the assembly has no file location on disk.
+		/// from bytes once, so the assembly has no file location on disk and later requests get
+		/// the same copy.
 		/// </summary>
 		private static Assembly LoadAssemblyFromResource(string dllName)
 		{
+			Assembly loaded;
+			if (_loadedAssemblies.TryGetValue(dllName, out loaded))
+			{
+				return loaded;
+			}
 			string textPath = "HWClientInstall.resource." + dllName;
 			using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(textPath))
 			{
 				byte[] array = new byte[stream.Length];
 				stream.Read(array, 0, (int)stream.Length);
-				return Assembly.Load(array);
+				return _loadedAssemblies.GetOrAdd(dllName, Assembly.Load(array));
 			}
 		}
 
@@ -147,8 +159,9 @@ namespace HWClientInstall
                 }
                 return;
             }
-			catch (Exception)
+			catch (Exception ex)
             {
+                LogTool.WriteExceptionLog(ex.Message);
             }
 		}
     }

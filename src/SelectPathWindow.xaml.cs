@@ -19,6 +19,10 @@ namespace HWClientInstall
         /// because its checkbox is disabled and has no click handler.
         /// </summary>
         public List<int> _checkFalseProductIds = new List<int>();
+
+        //版本信息是否已取回
+        private bool _bVersionsReady = false;
+
         public SelectPathWindow()
         {
             InitializeComponent();
@@ -56,7 +60,9 @@ namespace HWClientInstall
                 return;
             }
             InitProducts();
-            fastBtn.IsEnabled = true;
+            _bVersionsReady = true;
+            // The install button follows the agreement checkbox from here on.
+            fastBtn.IsEnabled = Proto.IsChecked == true;
             busyBox.Visibility = Visibility.Hidden;
         }
 
@@ -335,8 +341,8 @@ namespace HWClientInstall
         private void checkClick(object sender, RoutedEventArgs e)
         {
             var radioBtn = sender as System.Windows.Controls.CheckBox;
-            // The install button follows the agreement checkbox.
-            if (radioBtn.IsChecked == true)
+            // The install button follows the agreement checkbox once the versions are in.
+            if (_bVersionsReady && radioBtn.IsChecked == true)
             {
                 fastBtn.IsEnabled = true;
             }

@@ -14,6 +14,11 @@ namespace HWClientInstall
         /// </summary>
         private const int ProgressWidth = 400;
 
+        /// <summary>
+        /// Set when the user closes the window; nothing is installed after that.
+        /// </summary>
+        private bool _bClosed = false;
+
         public UpdateDownloadWindow()
         {
             InitializeComponent();
@@ -25,20 +30,25 @@ namespace HWClientInstall
         }
 
         /// <summary>
-        /// Called on the UI thread for each report; the last one, at the full size, installs.
+        /// Called on the UI thread for each report; the last one, at the full size, installs unless
+        /// the window was closed.
         /// </summary>
         public async void DownloadProgress(List<InstallVersionInfo> allInstallInfos, long downloadSize, long downloadTotalSize, string speed, string remainTime)
         {
             double rate = downloadTotalSize > 0 ? (double)downloadSize / downloadTotalSize : 1;
             rectProcess.Width = ProgressWidth * rate;
             downStatus.Text = "已下载：" + (int)(rate * 100) + "% （" + speed + "，剩余 " + remainTime + "）";
-            if (downloadSize != downloadTotalSize)
+            if (downloadSize != downloadTotalSize || _bClosed)
             {
                 return;
             }
 
             downStatus.Text = "下载完成，正在安装...";
             bool bInstalled = await HWInstallTool.InstallVersionsAsync(InstallProgram._destPathDic, allInstallInfos, true, false);
+            if (_bClosed)
+            {
+                return;
+            }
             if (!bInstalled)
             {
                 MessageBox.Show("升级失败");
@@ -52,6 +62,7 @@ namespace HWClientInstall
             // Cancel keeps the window open, and the download carries on.
             if (MessageBox.Show("正在下载，确定要关闭？", "提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
+                _bClosed = true;
                 DialogResult = false;
                 this.Close();
             }

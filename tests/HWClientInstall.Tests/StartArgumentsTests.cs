@@ -74,9 +74,12 @@ namespace HWClientInstall.Tests
         [Fact]
         public void Version_numbers_weigh_three_parts()
         {
-            Assert.Equal(1230, GetVersion.GetVersionNum("1.2.3"));
+            Assert.Equal(1002003, GetVersion.GetVersionNum("1.2.3"));
             Assert.Equal(0, GetVersion.GetVersionNum("1.2"));
-            Assert.Equal(1030, GetVersion.GetVersionNum("1.x.3"));
+            Assert.Equal(1000003, GetVersion.GetVersionNum("1.x.3"));
+            // A minor or patch part of 10 or more stays below the next higher part.
+            Assert.True(GetVersion.GetVersionNum("1.10.0") < GetVersion.GetVersionNum("2.0.0"));
+            Assert.True(GetVersion.GetVersionNum("1.2.10") < GetVersion.GetVersionNum("1.3.0"));
         }
     }
 }
