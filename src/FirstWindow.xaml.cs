@@ -206,9 +206,8 @@ namespace HWClientInstall
             {
                 Process.Start("http://www.vendor.example/relevant/user_agreement");
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                string message = exception.Message;
             }
         }
 

@@ -79,8 +79,7 @@ namespace HWClientInstall
                     updateProductId = int.Parse(args[1]);
                 } catch(Exception ex)
                 {
-                    string errorInfo = ex.Message;
-                    LogTool.WriteExceptionLog("update error: updateProductId" + errorInfo);
+                    LogTool.WriteExceptionLog("update error: updateProductId" + ex.Message);
                     return ExeType.eOther;
                 }
                 // A number that parses but isn't listed in ValidProductInfo is rejected too.
@@ -139,8 +138,7 @@ namespace HWClientInstall
                 }
                 catch (Exception ex)
                 {
-                    string errorInfo = ex.Message;
-                    LogTool.WriteExceptionLog("patchupdate error: updateProductId" + errorInfo);
+                    LogTool.WriteExceptionLog("patchupdate error: updateProductId" + ex.Message);
                     return ExeType.eOther;
                 }
                 if (!HWInstallTool.ValidProductInfo.ContainsKey(updateProductId))

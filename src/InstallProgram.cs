@@ -331,9 +331,8 @@ namespace HWClientInstall
                 {
                     ApplyPatch(smallVersion);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    _ = e.Message;
                     Thread.Sleep(5000);
                     if (iCount == 3) break;
                     iCount++;
@@ -420,9 +419,8 @@ namespace HWClientInstall
                     IniTool.WritePrivateProfileString("VersionInfo", "SmallVersion", bakSmallVersion, smallVersionPath);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                _ = e.Message;
             }
         }
 

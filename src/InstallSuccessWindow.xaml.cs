@@ -142,9 +142,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://bbs.vendor.example/forum.php?mod=viewthread&tid=928&fromuid=17640");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
         private void jxsp_MouseUp(object sender, MouseButtonEventArgs e)
@@ -153,9 +152,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://bbs.vendor.example/forum.php?mod=viewthread&tid=151&fromuid=11");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
 
@@ -165,9 +163,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://www.vendor.example");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
 

@@ -42,10 +42,9 @@ namespace HWClientInstall
                     sw2.Close();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Logging failures are swallowed so callers never see them.
-                string xx = ex.Message;
             }
         }
     }

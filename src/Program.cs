@@ -42,7 +42,6 @@ namespace HWClientInstall
 		static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			//没有使用[合并ILMerge]的情况下，所要加载的dll存放于resource目录下
-			string ts = new AssemblyName(args.Name).FullName;
 			if (args.Name.Contains("HWHTTPClient4CM"))
 			{
 				return LoadAssemblyFromResource("HWHTTPClient4CM.dll");

@@ -186,7 +186,7 @@ namespace HWClientInstall
             int product_id = 0;
             // A missing or non-numeric Tag leaves the id at 0, which is then added or removed like
             // any other id.
-            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception ex) { var exm = ex.Message; }
+            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception) { }
             if (valueCheckbox.IsChecked == true)
             {
                 // The Contains checks keep the list free of duplicates however often the box is
@@ -209,7 +209,7 @@ namespace HWClientInstall
         {
             var valueCheckbox = sender as System.Windows.Controls.CheckBox;
             int product_id = 0;
-            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception ex) { var exm = ex.Message; }
+            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception) { }
             if (valueCheckbox.IsChecked == true)
             {
                 if (_checkFalseProductIds.Contains(product_id))
@@ -230,7 +230,7 @@ namespace HWClientInstall
         {
             var valueCheckbox = sender as System.Windows.Controls.CheckBox;
             int product_id = 0;
-            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception ex) { var exm = ex.Message; }
+            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception) { }
             if (valueCheckbox.IsChecked == true)
             {
                 if (_checkFalseProductIds.Contains(product_id))
@@ -251,7 +251,7 @@ namespace HWClientInstall
         {
             var valueCheckbox = sender as System.Windows.Controls.CheckBox;
             int product_id = 0;
-            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception ex) { var exm = ex.Message; }
+            try { product_id = Int32.Parse((string)valueCheckbox.Tag); } catch (Exception) { }
             if (valueCheckbox.IsChecked == true)
             {
                 if (_checkFalseProductIds.Contains(product_id))
@@ -332,9 +332,8 @@ namespace HWClientInstall
             {
                 Process.Start("http://www.vendor.example/relevant/user_agreement");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex.Message;
             }
         }
 

@@ -28,9 +28,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://www.vendor.example/static/zkds.html");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
         private void fmdsjz_MouseUp(object sender, MouseButtonEventArgs e)
@@ -39,9 +38,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://www.vendor.example/static/fmds.html");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
         private void fmdsjd_MouseUp(object sender, MouseButtonEventArgs e)
@@ -50,9 +48,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://www.vendor.example/static/fmdsJd.html");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
         /// <summary>
@@ -64,9 +61,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://www.vendor.example/static/fmdsJd.html");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
         private void fmdspc_MouseUp(object sender, MouseButtonEventArgs e)
@@ -75,9 +71,8 @@ namespace HWClientInstall
             {
                 System.Diagnostics.Process.Start("http://www.vendor.example/static/fmdsJd.html");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var aaa = ex.Message;
             }
         }
         private void Button_Click(object sender, RoutedEventArgs e)
