@@ -82,16 +82,16 @@ namespace HWClientInstall
         private void windowLoaded(object sender, RoutedEventArgs e)
         {
             //设置各图标
-            BitmapImage bitmap = new BitmapImage(new Uri(ResourceInfo.Ins.imgTitlePath, UriKind.Relative)); //装载图片
+            BitmapImage titleBitmap = new BitmapImage(new Uri(ResourceInfo.Ins.imgTitlePath, UriKind.Relative)); //装载图片
 
-            productPic.Source = bitmap; //赋值
+            productPic.Source = titleBitmap; //赋值
             // Shows the default path. Edits reach _destPathDic only on lost focus or through the
             // folder dialog.
             TextBoxPath.Text = InstallProgram._destPathDic;
 
-            BitmapImage bitmap2 = new BitmapImage(new Uri(ResourceInfo.Ins.imgBackgroundPath, UriKind.Relative));
+            BitmapImage backgroundBitmap = new BitmapImage(new Uri(ResourceInfo.Ins.imgBackgroundPath, UriKind.Relative));
 
-            ImgBackground.Source = bitmap2; //赋值
+            ImgBackground.Source = backgroundBitmap; //赋值
             // ShowAllProducts is async void, so InitView runs before the server answers. InitView
             // uses only the check boxes, not server data.
             ShowAllProducts();

@@ -282,17 +282,17 @@ namespace HWClientInstall
 			{
 				return "";
 			}
-			byte[] array = new byte[stream.Length];
-			stream.Read(array, 0, array.Length);
+			byte[] bytes = new byte[stream.Length];
+			stream.Read(bytes, 0, bytes.Length);
 			stream.Seek(0L, SeekOrigin.Begin);
-			string text = fileName + "_" + Guid.NewGuid().ToString() + ".zip";
-			string text2 = Path.Combine(Path.GetTempPath(), text);
-			using (FileStream output = new FileStream(text2, FileMode.Create))
+			string zipFileName = fileName + "_" + Guid.NewGuid().ToString() + ".zip";
+			string zipFilePath = Path.Combine(Path.GetTempPath(), zipFileName);
+			using (FileStream output = new FileStream(zipFilePath, FileMode.Create))
 			using (BinaryWriter binaryWriter = new BinaryWriter(output))
 			{
-				binaryWriter.Write(array);
+				binaryWriter.Write(bytes);
 			}
-			return text2;
+			return zipFilePath;
 		}
         //从内嵌资源获取最新版本
         public static bool ApplyForNewVersionFromLocal(int iProductId, NewVersionInfo newVersion)
@@ -313,44 +313,44 @@ namespace HWClientInstall
 			}
 			case 3:
 			{
-				Stream manifestResourceStream2 = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(MEP).zip");
+				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(MEP).zip");
 				newVersion._versionName = "8.2.1";
-				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream2, "BuildMaster(MEP)");
+				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream, "BuildMaster(MEP)");
 				break;
 			}
 			case 5:
 			{
-				Stream manifestResourceStream3 = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(CST).zip");
+				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(CST).zip");
 				newVersion._versionName = "4.3.1";
-				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream3, "BuildMaster(CST)");
+				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream, "BuildMaster(CST)");
 				break;
 			}
 			case 8:
 			{
-				Stream manifestResourceStream4 = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(PC).zip");
+				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(PC).zip");
 				newVersion._versionName = "3.2.1";
-				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream4, "BuildMaster(PC)");
+				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream, "BuildMaster(PC)");
 				break;
 			}
 			case 13:
 			{
-				Stream manifestResourceStream5 = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(DEC).zip");
+				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(DEC).zip");
 				newVersion._versionName = "1.0.1";
-				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream5, "BuildMaster(DEC)");
+				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream, "BuildMaster(DEC)");
 				break;
 			}
 			case 15:
 			{
-				Stream manifestResourceStream6 = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(ST).zip");
+				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(ST).zip");
 				newVersion._versionName = "1.0.0";
-				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream6, "BuildMaster(ST)");
+				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream, "BuildMaster(ST)");
 				break;
 			}
 			case 9:
 			{
-				Stream manifestResourceStream7 = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(CC).zip");
+				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("HWClientInstall.resource.BuildMaster(CC).zip");
 				newVersion._versionName = "3.2.0";
-				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream7, "BuildMaster(CC)");
+				destZipFilePath = InstallProcess.ExtractZipStreamToTemp(manifestResourceStream, "BuildMaster(CC)");
 				break;
 			}
 			}

@@ -211,20 +211,19 @@ namespace HWClientInstall
                 // the updated product is in the list.
                 if (InstallProcess.PreparInstallInfo(frameworkId, "", oldFrameworks, newFrameworkVersion))
                 {
-                    bool bNeedInstall = false;
-                    // bNeedInstall becomes true only when exactly one local framework has the new
-                    // version name and its entry dll exists. The framework is added to the list
-                    // only while bNeedInstall stays false.
+                    bool bFrameworkInstalled = false;
+                    // Installed means exactly one local framework has the new version name and its
+                    // entry dll exists. Otherwise the framework is added to the list.
                     if (oldFrameworks.Count == 1 && oldFrameworks[0]._version.Equals(newFrameworkVersion._versionName))
                     {
                         var frameworkDllPath = oldFrameworks[0]._entryDllPath;//检查依赖的客户端dll文件是否已经存在了
                         if (File.Exists(frameworkDllPath))
                         {
-                            bNeedInstall = true;
+                            bFrameworkInstalled = true;
                         }
                     }
 
-                    if (!bNeedInstall)
+                    if (!bFrameworkInstalled)
                     {
                         //组装升级信息
                         var frameworkInstallInfo = new InstallVersionInfo(frameworkId);

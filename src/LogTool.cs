@@ -27,19 +27,19 @@ namespace HWClientInstall
 
                 if (_rootPath != null && _rootPath != "")
                 {
-                    DateTime now2 = DateTime.Now;
+                    DateTime now = DateTime.Now;
 
-                    string StaticDebugLog = "ExceptionLog.log";
+                    string logFileName = "ExceptionLog.log";
 
-                    string logpath2 = System.IO.Path.Combine(_rootPath, StaticDebugLog);
+                    string logPath = System.IO.Path.Combine(_rootPath, logFileName);
 
                     // Appends to ExceptionLog.log, creating it if absent; each entry is a
                     // millisecond-stamped line plus a blank line.
-                    StreamWriter sw2 = new StreamWriter(logpath2, true);
-                    sw2.WriteLine(string.Format("[{0}] {1}", now2.ToString("yyyy-MM-dd HH:mm:ss fff"), str));
-                    sw2.WriteLine();
-                    sw2.Flush();
-                    sw2.Close();
+                    StreamWriter writer = new StreamWriter(logPath, true);
+                    writer.WriteLine(string.Format("[{0}] {1}", now.ToString("yyyy-MM-dd HH:mm:ss fff"), str));
+                    writer.WriteLine();
+                    writer.Flush();
+                    writer.Close();
                 }
             }
             catch (Exception)

@@ -96,12 +96,12 @@ namespace HWClientInstall
 			{
 				return loaded;
 			}
-			string textPath = "HWClientInstall.resource." + dllName;
-			using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(textPath))
+			string resourceName = "HWClientInstall.resource." + dllName;
+			using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
 			{
-				byte[] array = new byte[stream.Length];
-				stream.Read(array, 0, (int)stream.Length);
-				return _loadedAssemblies.GetOrAdd(dllName, Assembly.Load(array));
+				byte[] bytes = new byte[stream.Length];
+				stream.Read(bytes, 0, (int)stream.Length);
+				return _loadedAssemblies.GetOrAdd(dllName, Assembly.Load(bytes));
 			}
 		}
 

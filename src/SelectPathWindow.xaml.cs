@@ -339,9 +339,9 @@ namespace HWClientInstall
 
         private void checkClick(object sender, RoutedEventArgs e)
         {
-            var radioBtn = sender as System.Windows.Controls.CheckBox;
+            var checkBox = sender as System.Windows.Controls.CheckBox;
             // The install button follows the agreement checkbox once the versions are in.
-            if (_bVersionsReady && radioBtn.IsChecked == true)
+            if (_bVersionsReady && checkBox.IsChecked == true)
             {
                 fastBtn.IsEnabled = true;
             }
