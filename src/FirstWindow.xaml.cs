@@ -54,7 +54,7 @@ namespace HWClientInstall
             if (e.ButtonState == MouseButtonState.Pressed && e.ChangedButton == MouseButton.Left)
             {
                 WindowsAPI.ReleaseCapture();
-                WindowsAPI.SendMessage(new WindowInteropHelper(this).Handle, 0xA1, (IntPtr)2, IntPtr.Zero);
+                WindowsAPI.SendMessage(new WindowInteropHelper(this).Handle, WindowsAPI.WM_NCLBUTTONDOWN, (IntPtr)2, IntPtr.Zero);
             }
         }
 

@@ -297,7 +297,7 @@ namespace HWClientInstall
             Func<bool> IsRevitRunning = () =>
             {
                 var filter = Process.GetProcessesByName("Revit")
-                    .ToList().Where(x => x.Id.Equals(processId)).ToList();
+                    .Where(x => x.Id.Equals(processId)).ToList();
                 if (filter.Count > 0) return true;
                 return false;
             };

@@ -94,7 +94,7 @@ namespace HWClientInstall
         private void InitProducts()
         {
             //初始化产品
-            var first = InstallProgram._allInstallInfos.Find(p => p._iProductId == (int)InstallProgram._mainInstallProductId);
+            var first = InstallProgram._allInstallInfos.Find(p => p._iProductId == InstallProgram._mainInstallProductId);
             // Label text is name + "V" + version, e.g. "Demo" and "3.1.1" give "DemoV3.1.1".
             ProductLabel1.Content = first._newVersion._productName + "V" + first._newVersion._versionName;
             foreach (var product in InstallProgram._allInstallInfos)
