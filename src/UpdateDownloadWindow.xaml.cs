@@ -15,7 +15,7 @@ namespace HWClientInstall
         private const int ProgressWidth = 400;
 
         /// <summary>
-        /// Set when the user closes the window; nothing is installed after that.
+        /// Set when the window closes, however it is closed; nothing is installed after that.
         /// </summary>
         private bool _bClosed = false;
 
@@ -57,12 +57,16 @@ namespace HWClientInstall
             this.Close();
         }
 
+        private void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            _bClosed = true;
+        }
+
         private void close_Click(object sender, RoutedEventArgs e)
         {
             // Cancel keeps the window open, and the download carries on.
             if (MessageBox.Show("正在下载，确定要关闭？", "提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
-                _bClosed = true;
                 DialogResult = false;
                 this.Close();
             }
